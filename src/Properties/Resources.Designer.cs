@@ -124,7 +124,7 @@ namespace XMLFormat.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Xmlファイル(*.xml,*.xsd;*.svg)|*.xml;*.xsd;*.svg|すべてのファイル(*.*)|*.*c.
+        ///   Looks up a localized string similar to Xmlファイル(*.xml,*.xsd;*.svg)|*.xml;*.xsd;*.svg|すべてのファイル(*.*)|*.*.
         /// </summary>
         internal static string FILE_SAVE_TEMPLATE {
             get {
