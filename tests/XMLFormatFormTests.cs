@@ -30,12 +30,15 @@ namespace XMLFormat {
         }
 
         /// <summary>
-        /// ボタンを押し、表示されたメッセージ ボックスの本文を返して閉じます。表示されなければ null です。
+        /// ツールバーのボタンを押し、表示されたメッセージ ボックスの本文を返します。
         /// </summary>
         private string Click(string label) {
             return Message(() => form.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Single(i => i.Text == label).PerformClick());
         }
 
+        /// <summary>
+        /// 操作の間に表示されたメッセージ ボックスの本文を読んで閉じます。表示されなければ null です。
+        /// </summary>
         private string Message(Action action) {
             string message = null;
             using (var timer = new Timer { Interval = 50 }) {
